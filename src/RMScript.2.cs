@@ -31,12 +31,31 @@ public partial class RMScript : RandomMap
     private int _currentSpawnGroup = 1001;
     private int _lastBenefit = -1;
     private int _mainPlayerId = 1;
+    private bool _bIsRepeat;
+    private bool _bIsElite;
+    private bool _bIsLegendary;
+    private string _age2RangedUnitType;
+    private string _age4RangedUnitType;
+    private string _guardTowerUnitType;
+
+    public class TerrainData
+    {
+    }
+
+    public enum TerrainPickerRegionType
+    {
+    }
+
+    public class AnimalCollective
+    {
+    }
+
     /// <summary>
     /// Spawns one enemy group for player 2 from six candidate locations. Each tier is taken with a
     /// 35% chance, otherwise the next one is tried: towers, then ballistae, then age 4 ranged units
     /// on all six spots, then age 2 ranged units.
     /// </summary>
-    private void SetupEnemySpawn(string strLoc01, string strLoc02, string strLoc03, string strLoc04, string strLoc05, string strLoc06, bool bForceTower)
+    private void SetupEnemySpawn(string strLoc01, string strLoc02, string strLoc03, string strLoc04, string strLoc05, string strLoc06, bool useGroup)
     {
         int areaId = RMScript.CreateArmy(2, "_ARMY_" + _currentSpawnGroup);
         int count = 1;
@@ -44,9 +63,9 @@ public partial class RMScript : RandomMap
         bool useTower = false;
         List<string> spawnLocs = new List<string>();
 
-        // bForceTower skips the roll, so towers are guaranteed. Towers are placed one per location
+        // useGroup skips the roll, so towers are guaranteed. Towers are placed one per location
         // with UnitCreateMulti and are not added to the army.
-        if (bForceTower || RMScript.RandInt(1, 100) > 65)
+        if (useGroup || RMScript.RandInt(1, 100) > 65)
         {
             useTower = true;
             unitType = _guardTowerUnitType;
