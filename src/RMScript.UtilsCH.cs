@@ -134,7 +134,7 @@ public partial class RMScript : RandomMap
     /// </summary>
     private void UtilsCH_ReplaceUnitToMatchPlayerCiv(string unitType, int playerId)
     {
-        AddObjectReplacement(unitType, m_CivPrefixes[GetPlayerCiv(playerId)] + unitType.Substring(unitType.IndexOf('_')));
+        AddObjectReplacement(unitType, UtilsCH_GetPlayerCivUnitBySuffix(playerId, unitType.Substring(unitType.IndexOf('_') + 1)));
     }
 
     private int UtilsCH_GetAgeTechID(int playerId, int age)
