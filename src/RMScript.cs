@@ -21,6 +21,7 @@ public partial class RMScript : RandomMap
         string name = "UtilsCA_CAMPA_";
         string condString = "true";
         string locString = null;
+        int loopTrigger = -1;
         int moveTrigger = -1;
         int spawnTrigger = -1;
         int spawnArmy = -1;
@@ -59,12 +60,12 @@ public partial class RMScript : RandomMap
         {
             if (bForceArmy)
             {
-                CreateTrigger(name + m_CurrentCampIndex + "_TRIGGER_LOOP", isActive: false, bOnce: false, true);
+                loopTrigger = CreateTrigger(name + m_CurrentCampIndex + "_TRIGGER_LOOP", isActive: false, bOnce: false, true);
                 TriggerCondition_Timer(19f);
                 TriggerEffect_ArmyMove(playerID, deployArmy, strTargetLoc, "true");
             }
             moveTrigger = CreateTrigger(name + m_CurrentCampIndex + "_TRIGGER_MOVE", isActive: false, bOnce: false);
-            TriggerEffect_ArmyMove(playerID, deployArmy, strTargetLoc, "true");
+            TriggerEffect_ArmyMove(playerID, deployArmy, strTargetLoc, "true", loopTrigger);
         }
         spawnTrigger = CreateTrigger(name + m_CurrentCampIndex + "_TRIGGER_SPAWN", isActive: true, bOnce: false, true);
         TriggerCondition_Timer(nSpawnInterval);
@@ -78,7 +79,7 @@ public partial class RMScript : RandomMap
         // When MaintainCount is 0 or less there is no cap on the deployed unit type.
         if (MaintainCount > 0)
         {
-            TriggerCondition_PlayerUnitCount(playerID, strDeployUnit, "<=", MaintainCount);
+            TriggerCondition_PlayerUnitCount(playerID, strDeployUnit, "<", MaintainCount);
         }
         // A quest variable given here pauses spawning whenever it is nonzero.
         if (!string.IsNullOrEmpty(strReqQuestVar))
@@ -703,7 +704,6 @@ public partial class RMScript : RandomMap
         if (obstacleRoll < 3)
         {
             TriggerEffect_QuestVarSet("DELETE_MAZE_WALLS", 1);
-            TriggerEffect_QuestVarSet("DELETE_MAZE_PATROL", 1);
             Area spawnArea = FindArea("Player2");
             Class cSpawnerClass = new Class("spawnClass");
             Constraint edgeConstraint = new EdgeDistanceConstraint("CONSTRAIN_MAZE_EDGE", spawnArea, 10f);

@@ -154,6 +154,16 @@ public class QuestMapTests
     }
 
     [Fact]
+    public void ForcedAreaCampMoveStartsTheLoop()
+    {
+        Run();
+        RMScript script = new RMScript();
+        object[] args = { 2, "Factory", "Ro_Inf_Spearman", 0f, 10f, "300,0,200", true, new Class("camps"), new Area("Camp", 100f, 100f, 30f), 0f, 0f, null, 0f, 0f, false, null, 0, -1 };
+        typeof(RMScript).GetMethod("Core_MakeCampInArea", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(script, args);
+        Assert.EndsWith(", true, " + Trigger("TRIGGER_LOOP").Id + ")", Trigger("TRIGGER_MOVE").Effects.Single());
+    }
+
+    [Fact]
     public void InvalidEnemyTeamFallsBackToTeamIndexOne()
     {
         Run("EnemyTeamID=abc");
