@@ -55,17 +55,17 @@ public partial class RMScript : RandomMap
     /// 35% chance, otherwise the next one is tried: towers, then ballistae, then age 4 ranged units
     /// on all six spots, then age 2 ranged units.
     /// </summary>
-    private void SetupEnemySpawn(string strLoc01, string strLoc02, string strLoc03, string strLoc04, string strLoc05, string strLoc06, bool useGroup)
+    private void SetupEnemySpawn(string strLoc01, string strLoc02, string strLoc03, string strLoc04, string strLoc05, string strLoc06, bool bForceTower)
     {
-        int areaId = RMScript.CreateArmy(2, "_ARMY_" + _currentSpawnGroup);
+        int armyId = RMScript.CreateArmy(2, "_ARMY_" + _currentSpawnGroup);
         int count = 1;
         string unitType = null;
         bool useTower = false;
         List<string> spawnLocs = new List<string>();
 
-        // useGroup skips the roll, so towers are guaranteed. Towers are placed one per location
+        // bForceTower skips the roll, so towers are guaranteed. Towers are placed one per location
         // with UnitCreateMulti and are not added to the army.
-        if (useGroup || RMScript.RandInt(1, 100) > 65)
+        if (bForceTower || RMScript.RandInt(1, 100) > 65)
         {
             useTower = true;
             unitType = _guardTowerUnitType;
@@ -155,7 +155,7 @@ public partial class RMScript : RandomMap
             }
             else
             {
-                TriggerEffect_ArmyDeploy(2, areaId, unitType, spawnLoc, count, "true");
+                TriggerEffect_ArmyDeploy(2, armyId, unitType, spawnLoc, count, "true");
             }
         }
         _currentSpawnGroup += 1;

@@ -679,14 +679,14 @@ public partial class RMScript : RandomMap
                 AddUnitsToArmy(_mainPlayerId, transportArmy, entry.Value.mID);
             }
         }
-        int benefitAmount = 5;
-        // Each quest area grants a benefit of 5 to the transport army. Area A uses 1,1 for the
-        // last two arguments, B–D use 1,5 and E uses 3,5.
-        GiveBenefit(1, benefitAmount, transportArmy, UtilsAH_ConvertAreaToTriggerString("Quest_Area_A"), 1, 1);
-        GiveBenefit(2, benefitAmount, transportArmy, UtilsAH_ConvertAreaToTriggerString("Quest_Area_B"), 1, 5);
-        GiveBenefit(3, benefitAmount, transportArmy, UtilsAH_ConvertAreaToTriggerString("Quest_Area_C"), 1, 5);
-        GiveBenefit(4, benefitAmount, transportArmy, UtilsAH_ConvertAreaToTriggerString("Quest_Area_D"), 1, 5);
-        GiveBenefit(5, benefitAmount, transportArmy, UtilsAH_ConvertAreaToTriggerString("Quest_Area_E"), 3, 5);
+        int dockCount = 5;
+        // Each of the five quest areas is a dock that gives the transport army a benefit. Area A
+        // always gives benefit 1, B–D roll it from 1 to 5 and E from 3 to 5.
+        GiveBenefit(1, dockCount, transportArmy, UtilsAH_ConvertAreaToTriggerString("Quest_Area_A"), 1, 1);
+        GiveBenefit(2, dockCount, transportArmy, UtilsAH_ConvertAreaToTriggerString("Quest_Area_B"), 1, 5);
+        GiveBenefit(3, dockCount, transportArmy, UtilsAH_ConvertAreaToTriggerString("Quest_Area_C"), 1, 5);
+        GiveBenefit(4, dockCount, transportArmy, UtilsAH_ConvertAreaToTriggerString("Quest_Area_D"), 1, 5);
+        GiveBenefit(5, dockCount, transportArmy, UtilsAH_ConvertAreaToTriggerString("Quest_Area_E"), 3, 5);
         _age2RangedUnitType = UtilsCH_GetCivUnitBuiltBy_ARC01(2, 2, 2);
         _age4RangedUnitType = UtilsCH_GetCivUnitBuiltBy_ARC01(2, 4, 4);
         _guardTowerUnitType = UtilsCH_GetPlayerCivUnitBySuffix(2, "Bldg_GuardTower");
@@ -698,8 +698,8 @@ public partial class RMScript : RandomMap
         UtilsCT_ModifyUnitDPSVsShips(2, _guardTowerUnitType, -2f, false);
         CreateTrigger("OBSTACLE_MANAGER", isActive: true, bOnce: true);
         // RandInt(1, 5) picks one of three obstacle layouts. Rolls 1–2 keep the maze patrol and
-        // scatter infantry; roll 3 keeps the patrol and uses a grouped spawn; rolls 4–5 keep the
-        // walls and use an ungrouped spawn.
+        // scatter infantry; roll 3 keeps the patrol and forces a tower spawn; rolls 4–5 keep the
+        // walls and roll the spawn type.
         int obstacleRoll = RandInt(1, 5);
         if (obstacleRoll < 3)
         {
@@ -712,13 +712,12 @@ public partial class RMScript : RandomMap
             // the area edge and 20 away from the others.
             for (int i = 0; i <= 12; i++)
             {
-                int count = RandInt(1, 4);
-                // Bigger units come in smaller groups: count 1 places 5 units and count 4 places
-                // 2.
-                int cnt = 6 - count;
-                string item = UtilsCH_GetCivUnitBuiltBy_INF01(2, 1, count);
+                int maxAge = RandInt(1, 4);
+                // Bigger units come in smaller groups: age 1 places 5 units and age 4 places 2.
+                int unitCount = 6 - maxAge;
+                string item = UtilsCH_GetCivUnitBuiltBy_INF01(2, 1, maxAge);
                 ObjectDef objectDef = new ObjectDef("OBJ_" + i);
-                objectDef.AddItem(item, cnt, 5f);
+                objectDef.AddItem(item, unitCount, 5f);
                 objectDef.AddToClass(cSpawnerClass);
                 objectDef.AddConstraint(edgeConstraint);
                 objectDef.AddConstraint(classConstraint);
@@ -728,23 +727,23 @@ public partial class RMScript : RandomMap
         else if (obstacleRoll == 3)
         {
             TriggerEffect_QuestVarSet("DELETE_MAZE_WALLS", 1);
-            SetupEnemySpawn("499,0,203", "507,0,188", "492,0,190", "498,0,166", "507,0,155", "517,0,165", useGroup: true);
+            SetupEnemySpawn("499,0,203", "507,0,188", "492,0,190", "498,0,166", "507,0,155", "517,0,165", bForceTower: true);
         }
         else
         {
             TriggerEffect_QuestVarSet("DELETE_MAZE_PATROL", 1);
             if (RandInt(1, 100) > 50)
             {
-                SetupEnemySpawn("499,0,203", "507,0,188", "492,0,190", "498,0,166", "507,0,155", "517,0,165", useGroup: false);
+                SetupEnemySpawn("499,0,203", "507,0,188", "492,0,190", "498,0,166", "507,0,155", "517,0,165", bForceTower: false);
             }
             else
             {
-                SetupEnemySpawn("455,0,218", "507,0,173", "500,0,184", "562,0,147", "527,0,240", "493,0,102", useGroup: false);
+                SetupEnemySpawn("455,0,218", "507,0,173", "500,0,184", "562,0,147", "527,0,240", "493,0,102", bForceTower: false);
             }
         }
         // These three spawn sets are placed on every run, whatever the obstacle roll.
-        SetupEnemySpawn("111,0,193", "98,0,160", "117,0,143", "62,0,117", "61,0,92", "81,0,87", useGroup: false);
-        SetupEnemySpawn("163,0,143", "171,0,164", "183,0,180", "214,0,163", "204,0,146", "195,0,125", useGroup: false);
-        SetupEnemySpawn("652,0,200", "664,0,190", "672,0,181", "680,0,169", "609,0,147", "627,0,126", useGroup: false);
+        SetupEnemySpawn("111,0,193", "98,0,160", "117,0,143", "62,0,117", "61,0,92", "81,0,87", bForceTower: false);
+        SetupEnemySpawn("163,0,143", "171,0,164", "183,0,180", "214,0,163", "204,0,146", "195,0,125", bForceTower: false);
+        SetupEnemySpawn("652,0,200", "664,0,190", "672,0,181", "680,0,169", "609,0,147", "627,0,126", bForceTower: false);
     }
 }
