@@ -2,8 +2,8 @@ using System.Collections.Generic;
 
 public partial class RMScript : RandomMap
 {
-    public Dictionary<string, RMScript.TerrainData> terrainList = new Dictionary<string, RMScript.TerrainData>();
-    public Dictionary<RMScript.TerrainPickerRegionType, RMScript.AnimalCollective> animalList = new Dictionary<RMScript.TerrainPickerRegionType, RMScript.AnimalCollective>();
+    public Dictionary<string, TerrainData> terrainList = new Dictionary<string, TerrainData>();
+    public Dictionary<TerrainPickerRegionType, AnimalCollective> animalList = new Dictionary<TerrainPickerRegionType, AnimalCollective>();
     private Class playerGroupingClass = new Class("player Grouping");
     private string m_PopupTextResourceBonus = "{61954}";
     private int m_CurrentCTTriggerIndex = 1001;
@@ -216,7 +216,7 @@ public partial class RMScript : RandomMap
             // The resource grant is created disabled and only fired from the unit trigger, so the
             // 300 of the second resource arrives together with the fishing boats instead of on its
             // own.
-            RMScript.SwitchToTrigger(this.Setup_GiveUnit(strUnitType, strUnitCount, nDockIndex, nMaxDocks, strSpawnLoc));
+            RMScript.SwitchToTrigger(Setup_GiveUnit(strUnitType, strUnitCount, nDockIndex, nMaxDocks, strSpawnLoc));
             TriggerEffect_FireEvent(resourceTriggerId);
         }
         else if (nBenefit > 0)
@@ -236,8 +236,7 @@ public partial class RMScript : RandomMap
         // boost by applying the same value negated, so a 6 boost is removed with -6.
         int triggerId = CreateTrigger("DEBOOST_DOCK_" + nDockIndex, false, true, false, 4, false, false);
         TriggerCondition_QuestVarCheck(triggerVar, "==", 2);
-        float temp = nBoostValue * -1f;
-        TriggerEffect_ModifyProtounit(_mainPlayerId, strUnitType, RMScript.ModifyProtoUnitFields.Speed, temp);
+        TriggerEffect_ModifyProtounit(_mainPlayerId, strUnitType, RMScript.ModifyProtoUnitFields.Speed, -nBoostValue);
 
         CreateTrigger("BOOST_DOCK_" + nDockIndex, true, true, false, 4, false, false);
         TriggerEffect_ModifyProtounit(_mainPlayerId, strUnitType, RMScript.ModifyProtoUnitFields.Speed, nBoostValue);

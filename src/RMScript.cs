@@ -12,14 +12,13 @@ public partial class RMScript : RandomMap
     {
         // Returns -1 with nothing created when there is no area or factory unit. Callers treat -1
         // as no spawn trigger.
-        if ((object)spawnArea == null || string.IsNullOrEmpty(strFactoryUnit))
+        if (spawnArea == null || string.IsNullOrEmpty(strFactoryUnit))
         {
             return -1;
         }
         float posX = 0f;
         float posZ = 0f;
         string name = "UtilsCA_CAMPA_";
-        string condString = "true";
         string locString = null;
         int loopTrigger = -1;
         int moveTrigger = -1;
@@ -90,7 +89,7 @@ public partial class RMScript : RandomMap
         // ATTACK_COMPLETE is set.
         TriggerCondition_PlayerPopulation(playerID, "<", 180);
         TriggerCondition_QuestVarCheck("ATTACK_COMPLETE", "==", 0);
-        TriggerEffect_ArmyDeploy(playerID, deployArmy, strDeployUnit, locString, 1, condString);
+        TriggerEffect_ArmyDeploy(playerID, deployArmy, strDeployUnit, locString, 1, "true");
         // Every deploy also fires the move trigger, so newly spawned units head for strTargetLoc.
         if (moveTrigger > -1)
         {
@@ -122,7 +121,6 @@ public partial class RMScript : RandomMap
         float posX = 0f;
         float posZ = 0f;
         string name = "UtilsCA_CAMPL_";
-        string condString = "true";
         string locString = null;
         int loopTrigger = -1;
         int moveTrigger = -1;
@@ -202,7 +200,7 @@ public partial class RMScript : RandomMap
         }
         TriggerCondition_PlayerPopulation(playerID, "<", 180);
         TriggerCondition_QuestVarCheck("ATTACK_COMPLETE", "==", 0);
-        TriggerEffect_ArmyDeploy(playerID, deployArmy, strDeployUnit, locString, 1, condString);
+        TriggerEffect_ArmyDeploy(playerID, deployArmy, strDeployUnit, locString, 1, "true");
         if (moveTrigger > -1)
         {
             TriggerEffect_FireEvent(moveTrigger);
