@@ -87,7 +87,7 @@ public partial class RMScript : RandomMap
         }
         // Deployment pauses once the owner reaches 180 population, and stops for good once
         // ATTACK_COMPLETE is set.
-        TriggerCondition_PlayerPopulation(playerID, "<", 180);
+        TriggerCondition_PlayerPopulation(playerID, "<", m_MaxPopAllowed);
         TriggerCondition_QuestVarCheck("ATTACK_COMPLETE", "==", 0);
         TriggerEffect_ArmyDeploy(playerID, deployArmy, strDeployUnit, locString, 1, "true");
         // Every deploy also fires the move trigger, so newly spawned units head for strTargetLoc.
@@ -198,7 +198,7 @@ public partial class RMScript : RandomMap
         {
             TriggerCondition_QuestVarCheck(strReqQuestVar, "==", 0);
         }
-        TriggerCondition_PlayerPopulation(playerID, "<", 180);
+        TriggerCondition_PlayerPopulation(playerID, "<", m_MaxPopAllowed);
         TriggerCondition_QuestVarCheck("ATTACK_COMPLETE", "==", 0);
         TriggerEffect_ArmyDeploy(playerID, deployArmy, strDeployUnit, locString, 1, "true");
         if (moveTrigger > -1)
@@ -486,8 +486,8 @@ public partial class RMScript : RandomMap
                 CreateTrigger("p" + aiPlayer + "setWallsAndTowersToAge4", isActive: true, bOnce: true);
                 for (int age = 1; age <= 4; age++)
                 {
-                    TriggerEffect_SetTechStatus(aiPlayer, UtilsCH_GetMiscTechByTypeAndAge(aiPlayer, MiscTechType.TechWAL, age), 2);
-                    TriggerEffect_SetTechStatus(aiPlayer, UtilsCH_GetMiscTechByTypeAndAge(aiPlayer, MiscTechType.TechTOW, age), 2);
+                    TriggerEffect_SetTechStatus(aiPlayer, UtilsCH_GetMiscTechByTypeAndAge(aiPlayer, MiscTechType.TechWAL, age), m_TechStatusActive);
+                    TriggerEffect_SetTechStatus(aiPlayer, UtilsCH_GetMiscTechByTypeAndAge(aiPlayer, MiscTechType.TechTOW, age), m_TechStatusActive);
                 }
             }
             if (!upgradeTech)
@@ -521,22 +521,22 @@ public partial class RMScript : RandomMap
     private void SetWallsAndTowersToAgeS(int playerId)
     {
         CreateTrigger("p" + playerId + "setWallsAndTowersToAgeS", isActive: true, bOnce: true);
-        TriggerEffect_SetTechStatus(playerId, 53, 2);
-        TriggerEffect_SetTechStatus(playerId, 54, 2);
-        TriggerEffect_SetTechStatus(playerId, 268, 2);
+        TriggerEffect_SetTechStatus(playerId, 53, m_TechStatusActive);
+        TriggerEffect_SetTechStatus(playerId, 54, m_TechStatusActive);
+        TriggerEffect_SetTechStatus(playerId, 268, m_TechStatusActive);
         if (UtilsCH_IsCivMatching(playerId, 5))
         {
-            TriggerEffect_SetTechStatus(playerId, 1502, 2);
-            TriggerEffect_SetTechStatus(playerId, 1503, 2);
-            TriggerEffect_SetTechStatus(playerId, 1504, 2);
-            TriggerEffect_SetTechStatus(playerId, 302, 2);
+            TriggerEffect_SetTechStatus(playerId, 1502, m_TechStatusActive);
+            TriggerEffect_SetTechStatus(playerId, 1503, m_TechStatusActive);
+            TriggerEffect_SetTechStatus(playerId, 1504, m_TechStatusActive);
+            TriggerEffect_SetTechStatus(playerId, 302, m_TechStatusActive);
         }
         else
         {
-            TriggerEffect_SetTechStatus(playerId, 57, 2);
-            TriggerEffect_SetTechStatus(playerId, 58, 2);
-            TriggerEffect_SetTechStatus(playerId, 59, 2);
-            TriggerEffect_SetTechStatus(playerId, 302, 2);
+            TriggerEffect_SetTechStatus(playerId, 57, m_TechStatusActive);
+            TriggerEffect_SetTechStatus(playerId, 58, m_TechStatusActive);
+            TriggerEffect_SetTechStatus(playerId, 59, m_TechStatusActive);
+            TriggerEffect_SetTechStatus(playerId, 302, m_TechStatusActive);
         }
     }
 
@@ -559,7 +559,7 @@ public partial class RMScript : RandomMap
                 // are set either.
                 if (!UtilsCH_IsCivMatching(playerId, 2) && (age > 2 || !UtilsCH_IsCivMatching(playerId, 5)))
                 {
-                    TriggerEffect_SetTechStatus(playerId, UtilsCH_GetAgeTechID(playerId, nextAge), 2);
+                    TriggerEffect_SetTechStatus(playerId, UtilsCH_GetAgeTechID(playerId, nextAge), m_TechStatusActive);
                     continue;
                 }
                 break;
